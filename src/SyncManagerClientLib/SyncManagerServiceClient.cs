@@ -87,6 +87,7 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
                     new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport),
                     new EndpointAddress(ServiceConstants.serviceNamedPipeURI));
                 syncService = channelFactory.CreateChannel();
+                syncService.SubscribeForSyncManagerEvents();
                 ((IClientChannel)syncService).Faulted += new EventHandler(SyncManagerServiceClient_Faulted);
             }
         }

@@ -1,0 +1,26 @@
+using System.IO;
+using Intuit.IntuitSyncManager.QBBridge;
+using Xunit;
+
+namespace Intuit.IntuitSyncManager.Tests
+{
+    [Collection("LocalAppData")]
+    public class QBBridgeLoggerTests
+    {
+        private LocalAppDataFixture localAppData;
+
+        public QBBridgeLoggerTests(LocalAppDataFixture localAppData)
+        {
+            this.localAppData = localAppData;
+        }
+
+        [Fact]
+        public void LoggedMessageLandsInQBBridgeLogWithItsSource()
+        {
+            QBBridgeSharedFactory.GetLogger().LogError("LoggerTests", "company file {0} failed with {1}", "a.qbw", 42);
+
+            string log = File.ReadAllText(Path.Combine(this.localAppData.SyncManagerFolder, "QBBridge.log"));
+            Assert.Contains("\tLoggerTests\tcompany file a.qbw failed with 42", log);
+        }
+    }
+}
