@@ -32,7 +32,6 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
             public SyncType TypeOfSync = SyncType.InvalidSyncType;
             public DateTime SyncStartTime = FileSyncInfo.INVALID_DATETIME;
             public DateTime SyncEndTime = FileSyncInfo.INVALID_DATETIME;
-            public DateTime LastSuccessfulSyncTime = FileSyncInfo.INVALID_DATETIME;
             public int SyncIndex = FileSyncInfo.INVALID_SYNPROGRESS_INDEX;
         }
 
@@ -101,16 +100,7 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
             }
             foreach (ISyncManagerServiceCallback subscriber in subscribers)
             {
-                try
-                {
-                    subscriber.OnSyncManagerShuttingDown(SyncManagerShutDownReason.UserAction);
-                }
-                catch (CommunicationException)
-                {
-                }
-                catch (TimeoutException)
-                {
-                }
+                subscriber.OnSyncManagerShuttingDown(SyncManagerShutDownReason.UserAction);
             }
             this.host.Close();
             this.listeningMutex.Close();
@@ -203,7 +193,7 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
 
                 return new FileSyncInfo(FilePath, FileSetupStatus.SetupNotinProgress, companyFile.SyncStatus,
                     companyFile.Credentials.SyncDBUserId, companyFile.SyncState, companyFile.TypeOfSync,
-                    companyFile.SyncStartTime, companyFile.SyncEndTime, companyFile.LastSuccessfulSyncTime,
+                    companyFile.SyncStartTime, companyFile.SyncEndTime, companyFile.SyncEndTime,
                     companyFile.SyncIndex, FileSyncInfo.NO_ERROR, null, null);
             }
         }
@@ -232,7 +222,6 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
                 companyFile.TypeOfSync = companyFile.SyncIndex == FileSyncInfo.INVALID_SYNPROGRESS_INDEX ? SyncType.Initial : SyncType.Incremental;
                 companyFile.SyncIndex++;
                 companyFile.SyncEndTime = DateTime.Now;
-                companyFile.LastSuccessfulSyncTime = companyFile.SyncEndTime;
                 companyFile.SyncStatus = SyncExecutionStatus.SyncCompleted;
             }
 
@@ -328,7 +317,7 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
 
         private void SendProgress(string companyFilePath, Phase phase, PhaseStatus phaseStatus, int percentProgress)
         {
-            Dictionary<string, ISyncManagerServiceCallback> subscribers;
+            List<ISyncManagerServiceCallback> subscribers;
             lock (this.syncEventSubscribers)
             {
                 Dictionary<string, ISyncManagerServiceCallback> fileSubscribers;
@@ -336,7 +325,7 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
                 {
                     return;
                 }
-                subscribers = new Dictionary<string, ISyncManagerServiceCallback>(fileSubscribers);
+                subscribers = new List<ISyncManagerServiceCallback>(fileSubscribers.Values);
             }
 
             SyncProgressEventArgs progressInfo = new SyncProgressEventArgs();
@@ -345,28 +334,9 @@ namespace Intuit.IntuitSyncManager.SyncManagerStandIn
             progressInfo.phasestatus = phaseStatus;
             progressInfo.percentProgress = percentProgress;
             progressInfo.progressMessage = string.Format("{0} {1}", phase, phaseStatus);
-            foreach (KeyValuePair<string, ISyncManagerServiceCallback> subscriber in subscribers)
+            foreach (ISyncManagerServiceCallback subscriber in subscribers)
             {
-                try
-                {
-                    subscriber.Value.OnUpdateReceived(progressInfo);
-                }
-                catch (CommunicationException)
-                {
-                    this.UnsubscribeDeadCallback(companyFilePath, subscriber.Key);
-                }
-                catch (TimeoutException)
-                {
-                    this.UnsubscribeDeadCallback(companyFilePath, subscriber.Key);
-                }
-            }
-        }
-
-        private void UnsubscribeDeadCallback(string companyFilePath, string sessionId)
-        {
-            lock (this.syncEventSubscribers)
-            {
-                this.syncEventSubscribers[companyFilePath].Remove(sessionId);
+                subscriber.OnUpdateReceived(progressInfo);
             }
         }
 
