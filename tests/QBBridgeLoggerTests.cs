@@ -22,5 +22,18 @@ namespace Intuit.IntuitSyncManager.Tests
             string log = File.ReadAllText(Path.Combine(this.localAppData.SyncManagerFolder, "QBBridge.log"));
             Assert.Contains("\tLoggerTests\tcompany file a.qbw failed with 42", log);
         }
+
+        [Fact]
+        public void ErrorLevelLeavesOutInfoAndWarnings()
+        {
+            QBBridgeSharedFactory.GetLogger().LogInfo("LoggerTests", "info at error level");
+            QBBridgeSharedFactory.GetLogger().LogWarning("LoggerTests", "warning at error level");
+            QBBridgeSharedFactory.GetLogger().LogError("LoggerTests", "error at error level");
+
+            string log = File.ReadAllText(Path.Combine(this.localAppData.SyncManagerFolder, "QBBridge.log"));
+            Assert.Contains("error at error level", log);
+            Assert.DoesNotContain("info at error level", log);
+            Assert.DoesNotContain("warning at error level", log);
+        }
     }
 }

@@ -410,14 +410,14 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
 
         public bool ClearSyncSettings(string pathToCompanyFile, string displayName)
         {
-            EnsureSyncManagerRunning();
+            InitSyncManagerServiceClient();
 
             return syncService.ClearSyncSettings(pathToCompanyFile, displayName);
         }
 
         public bool EnableDisableCompanyFile(string pathToCompanyFile, bool enable)
         {
-            EnsureSyncManagerRunning();
+            InitSyncManagerServiceClient();
 
             return syncService.EnableDisableCompanyFile(pathToCompanyFile, enable);
         }

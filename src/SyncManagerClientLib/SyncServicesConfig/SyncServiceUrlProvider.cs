@@ -127,7 +127,7 @@ namespace Intuit.IntuitSyncManager.SyncServicesConfig
             {
                 sb.AppendFormat("Service:{0} Uri:{1}{2}", key, serviceUriMap[key], Environment.NewLine);
             }
-            Intuit.IntuitSyncManager.QBBridge.QBBridgeSharedFactory.GetLogger().LogInfo("SyncServiceUrlProvider", sb.ToString());
+            Intuit.IntuitSyncManager.QBBridge.QBBridgeSharedFactory.GetLogger().LogDebug("SyncServiceUrlProvider", sb.ToString());
         }
     }
 }

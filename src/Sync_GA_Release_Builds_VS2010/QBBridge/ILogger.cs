@@ -9,7 +9,7 @@ namespace Intuit.IntuitSyncManager.QBBridge
         Debug = 0x00,
         Info = 0x01,
         Warning = 0x02,
-        Error = 0x03,
+        Error = 0x04,
     }
 
     public interface ILogger
