@@ -145,14 +145,14 @@ namespace Intuit.IntuitSyncManager.QBBridge
             // Write out latest repository contents to XML string
             try
             {
-                XmlDocument xmlRepositorryDoc = new XmlDocument();
+                XmlDocument xmlRepositoryDoc = new XmlDocument();
 
-                XmlElement repositoryRootNode = xmlRepositorryDoc.CreateElement(RootElementName);
-                xmlRepositorryDoc.AppendChild(repositoryRootNode);
+                XmlElement repositoryRootNode = xmlRepositoryDoc.CreateElement(RootElementName);
+                xmlRepositoryDoc.AppendChild(repositoryRootNode);
 
                 foreach (Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes.CompanyFileRegistrationInfo registration in this.registrations.Values)
                 {
-                    XmlElement registrationInfoNode = xmlRepositorryDoc.CreateElement(RegInfoElementName);
+                    XmlElement registrationInfoNode = xmlRepositoryDoc.CreateElement(RegInfoElementName);
 
                     if (CompanyFileRegistrationInfoToXml(registration, registrationInfoNode))
                     {
@@ -166,7 +166,7 @@ namespace Intuit.IntuitSyncManager.QBBridge
                     using (XmlTextWriter xw = new XmlTextWriter(sw))
                     {
                         xw.Formatting = Formatting.Indented;
-                        xmlRepositorryDoc.Save(xw);
+                        xmlRepositoryDoc.Save(xw);
                     }
                     this.cfInfoPersist.PersistInfo(sw.ToString());
                 }
@@ -187,12 +187,12 @@ namespace Intuit.IntuitSyncManager.QBBridge
                     return;
                 }
 
-                XmlDocument xmlReCFInfoeositoryDoc;
-                xmlReCFInfoeositoryDoc = new XmlDocument();
-                xmlReCFInfoeositoryDoc.XmlResolver = null;
-                xmlReCFInfoeositoryDoc.LoadXml(repositoryContents);
+                XmlDocument xmlRepositoryDoc;
+                xmlRepositoryDoc = new XmlDocument();
+                xmlRepositoryDoc.XmlResolver = null;
+                xmlRepositoryDoc.LoadXml(repositoryContents);
 
-                XmlNodeList registrationNodes = xmlReCFInfoeositoryDoc.SelectNodes(XPathForRegInfoElements);
+                XmlNodeList registrationNodes = xmlRepositoryDoc.SelectNodes(XPathForRegInfoElements);
                 foreach (XmlNode registrationNode in registrationNodes)
                 {
                     Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes.CompanyFileRegistrationInfo registrationInfo = 

@@ -87,7 +87,7 @@ namespace Intuit.IntuitSyncManager.SyncServicesConfig
             if (this.IsProduction)
             {
                 // Notes: OAuth Service is on a different host
-                this.serviceUriMap[SyncService.OAuthCreateConsumer] = BuildUri("https://oauth.example", "/oauth/v1/create_consumer", "appToken=YOUR_APP_TOKEN");
+                this.serviceUriMap[SyncService.OAuthCreateConsumer] = BuildUri(SyncEnvironment.OAuthBaseURIProduction, "/oauth/v1/create_consumer", "appToken=YOUR_APP_TOKEN");
             }
             else
             {
