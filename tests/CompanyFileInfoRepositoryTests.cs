@@ -72,6 +72,23 @@ namespace Intuit.IntuitSyncManager.Tests
         }
 
         [Fact]
+        public void FileThatCouldNotBeReadKeepsItsRegistrations()
+        {
+            QBBridgeSharedFactory.GetCompanyFileInfoRepository().AddCompanyFileInfo(Registration(@"C:\Data\First.qbw"));
+
+            ICompanyFileInfoRepository repository = QBBridgeSharedFactory.GetCompanyFileInfoRepository();
+            using (File.Open(this.repositoryFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                repository.AddCompanyFileInfo(Registration(@"C:\Data\Second.qbw"));
+            }
+            repository.AddCompanyFileInfo(Registration(@"C:\Data\Third.qbw"));
+
+            ICompanyFileInfoRepository reloaded = QBBridgeSharedFactory.GetCompanyFileInfoRepository();
+            Assert.NotNull(reloaded.GetInfoForCompanyFileByPath(@"C:\Data\First.qbw"));
+            Assert.NotNull(reloaded.GetInfoForCompanyFileByPath(@"C:\Data\Third.qbw"));
+        }
+
+        [Fact]
         public void NullRegistrationAndEmptyPathAreIgnored()
         {
             ICompanyFileInfoRepository repository = QBBridgeSharedFactory.GetCompanyFileInfoRepository();

@@ -142,6 +142,12 @@ namespace Intuit.IntuitSyncManager.QBBridge
 
         private void PersistRepository()
         {
+            // Writing before the persisted contents were read would overwrite the registrations in them
+            if (!this.IsRepositoryLoaded())
+            {
+                return;
+            }
+
             // Write out latest repository contents to XML string
             try
             {
@@ -179,9 +185,10 @@ namespace Intuit.IntuitSyncManager.QBBridge
 
         private void LoadPersistedContents()
         {
+            string repositoryContents = null;
             try
             {
-                string repositoryContents = this.GetPersistedInfo();
+                repositoryContents = this.GetPersistedInfo();
                 if (string.IsNullOrEmpty(repositoryContents))
                 {
                     return;
@@ -210,13 +217,14 @@ namespace Intuit.IntuitSyncManager.QBBridge
             }
             finally
             {
-                this.repositoryLoaded = true;
+                // Contents that could not be read are read again by the next call
+                this.repositoryLoaded = repositoryContents != null;
             }
         }
 
         private string GetPersistedInfo()
         {
-            string xmlRepositoryContents = string.Empty;
+            string xmlRepositoryContents = null;
             try
             {
                 xmlRepositoryContents = this.cfInfoPersist.GetPersistedInfo();

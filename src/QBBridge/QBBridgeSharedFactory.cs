@@ -28,8 +28,9 @@ namespace Intuit.IntuitSyncManager.QBBridge
                     if (qbBridgeLogger == null)
                     {
                         string logFilePath = GetLogFilePath();
-                        qbBridgeLogger = new QBBridgeLogger();
-                        ((QBBridgeLogger)qbBridgeLogger).Init(logFilePath, LogLevel.Error);
+                        QBBridgeLogger logger = new QBBridgeLogger();
+                        logger.Init(logFilePath, LogLevel.Error);
+                        qbBridgeLogger = logger;
                     }
                 }
                 finally
