@@ -109,6 +109,17 @@ namespace Intuit.IntuitSyncManager.Tests
         }
 
         [Fact]
+        public void RedefinedSelectedEnvironmentStaysSelectedWithItsNewUrls()
+        {
+            EnvConfigParser parser = new EnvConfigParser(EnvironmentsXml("QA", QAEnvironmentXml));
+
+            parser.AddSyncEnvironmentsFromXml(EnvironmentsXml(string.Empty, QAEnvironmentXml.Replace("ipp.qa", "ipp.qa2")));
+
+            Assert.Equal("QA", parser.SelectedEnvironmentName);
+            Assert.Equal("https://ipp.qa2.example", parser.SelectedEnvironment.IPPBase);
+        }
+
+        [Fact]
         public void SerializedConfigLeavesProductionOutAndReadsBackTheSame()
         {
             EnvConfigParser parser = new EnvConfigParser(EnvironmentsXml("QA", QAEnvironmentXml));

@@ -309,7 +309,8 @@ namespace Intuit.IntuitSyncManager.SyncServicesConfig
                     {
                         continue;
                     }
-                    this.Environments.Remove(existingEnv);
+                    this.Environments[this.Environments.IndexOf(existingEnv)] = newEnv;
+                    continue;
                 }
                 
                 this.Environments.Add(newEnv);
@@ -322,6 +323,11 @@ namespace Intuit.IntuitSyncManager.SyncServicesConfig
             if (this.Environments.Find(this.SelectedEnvironmentName) == null)
             {
                 this.SelectEnvironment("Production");
+            }
+            else
+            {
+                // or replaced by a new definition
+                this.SelectedEnvironment = this.Environments.Find(this.SelectedEnvironmentName);
             }
         }
 
