@@ -12,7 +12,7 @@ namespace Intuit.IntuitSyncManager.Tests
 {
     /// <summary>
     /// Each test runs the client against a Sync Manager stand-in of its own, hosted in this process on the
-    /// service's address. Connected clients are not disposed: under Mono that waits out the close timeout.
+    /// service's address. Connected clients are not disposed but in the test of Dispose: under Mono that waits out the close timeout.
     /// </summary>
     [Collection("SyncManagerService")]
     public class SyncManagerServiceClientTests : IDisposable
@@ -181,6 +181,16 @@ namespace Intuit.IntuitSyncManager.Tests
             new SyncManagerServiceClient();
 
             Assert.Equal(1, this.syncManager.SyncManagerEventSubscriberCount);
+        }
+
+        [Fact]
+        public void DisposedClientRefusesFurtherCalls()
+        {
+            SyncManagerServiceClient client = this.SetUpCompanyFile();
+
+            client.Dispose();
+
+            Assert.Throws<ObjectDisposedException>(() => client.GetFileInfo(this.companyFile));
         }
 
         [Fact]

@@ -50,6 +50,7 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
         #region Private data members
 
         private SyncCallBackImpl callBackObject;
+        private DuplexChannelFactory<ISyncManagerService> channelFactory;
         private ISyncManagerService syncService;
         private bool disposed;
         
@@ -81,13 +82,24 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
                throw new SyncManagerFailedToStartException(SyncManagerClientLibDefs.TimeoutWaitingForSyncManager);
             if(null == syncService)
             {
-                callBackObject = new SyncCallBackImpl(this);
-                DuplexChannelFactory<ISyncManagerService> channelFactory = new DuplexChannelFactory<ISyncManagerService>(
-                    callBackObject,
-                    new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport),
-                    new EndpointAddress(ServiceConstants.serviceNamedPipeURI));
+                if (null == channelFactory)
+                {
+                    callBackObject = new SyncCallBackImpl(this);
+                    channelFactory = new DuplexChannelFactory<ISyncManagerService>(
+                        callBackObject,
+                        new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport),
+                        new EndpointAddress(ServiceConstants.serviceNamedPipeURI));
+                }
                 syncService = channelFactory.CreateChannel();
                 syncService.SubscribeForSyncManagerEvents();
+                lock (fileSubscriptionList)
+                {
+                    // the files subscribed on a channel that faulted are subscribed on the new one
+                    foreach (string filePath in fileSubscriptionList)
+                    {
+                        syncService.SubscribeForSyncEvents(filePath);
+                    }
+                }
                 ((IClientChannel)syncService).Faulted += new EventHandler(SyncManagerServiceClient_Faulted);
             }
         }
@@ -240,35 +252,51 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
                 || (null != SyncCompletedEvent && SyncCompletedEvent.GetInvocationList().Length > 0))
             {
                 syncService.SubscribeForSyncEvents(FilePath);
-                fileSubscriptionList.Add(FilePath);
+                lock (fileSubscriptionList)
+                {
+                    if (!fileSubscriptionList.Contains(FilePath))
+                    {
+                        fileSubscriptionList.Add(FilePath);
+                    }
+                }
             }
         }
 
         private void CleanUp()
         {
-            if (null == syncService)
+            ISyncManagerService service = Interlocked.Exchange(ref syncService, null);
+            if (null == service)
                 return;
 
-            if (((IClientChannel) syncService).State == CommunicationState.Faulted)
+            if (((IClientChannel) service).State == CommunicationState.Faulted)
             {
-                ((IClientChannel) syncService).Abort();
-                ((IDisposable) syncService).Dispose();
-                syncService = null;
+                ((IClientChannel) service).Abort();
+                ((IDisposable) service).Dispose();
                 return;
             }
 
-            lock (fileSubscriptionList)
+            try
             {
-                foreach (string filePath in fileSubscriptionList)
+                lock (fileSubscriptionList)
                 {
-                    syncService.UnSubscribeForSyncEvents(filePath);
+                    foreach (string filePath in fileSubscriptionList)
+                    {
+                        service.UnSubscribeForSyncEvents(filePath);
+                    }
+                    fileSubscriptionList.Clear();
+                    service.UnSubscribeForSyncManagerEvents();
                 }
-                fileSubscriptionList.Clear();
-                syncService.UnSubscribeForSyncManagerEvents();
+                ((IClientChannel)service).Close();
+                ((IDisposable)service).Dispose();
             }
-            ((IClientChannel)syncService).Close();
-            ((IDisposable)syncService).Dispose();
-            syncService = null;
+            catch (CommunicationException)
+            {
+                ((IClientChannel)service).Abort();
+            }
+            catch (TimeoutException)
+            {
+                ((IClientChannel)service).Abort();
+            }
         }
         #endregion
 
@@ -282,6 +310,11 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
             GC.SuppressFinalize(this);
             // Clean up the pipe connections
             CleanUp();
+            if (null != channelFactory)
+            {
+                // its channel is closed already
+                channelFactory.Abort();
+            }
 
             disposed = true;
         }
@@ -323,13 +356,13 @@ namespace Intuit.IntuitSyncManager.SyncManagerServiceConsumer
 
         private void OnSyncManagerShuttingDown(SyncManagerShutDownReason reason)
         {
+            ISyncManagerService service = Interlocked.Exchange(ref syncService, null);
             // if syncService is null, means there are no outstanding event subscriptions
-            if (null == syncService)
+            if (null == service)
                 return;
             // abort our outstanding syncService connection
-            ((IClientChannel)syncService).Abort();
-            ((IDisposable)syncService).Dispose();
-            syncService = null;
+            ((IClientChannel)service).Abort();
+            ((IDisposable)service).Dispose();
 
             lock (fileSubscriptionList)
             {
